@@ -34,9 +34,16 @@ namespace PebbleDash2
         DirtEdge,
         ClearingDirt,
         /// <summary>
+        /// Marks a dark level when found in cell [0, 0] of a level file.
+        /// </summary>
+        DarkLevel,
+        /// <summary>
         /// Explosion and Player are set apart from the level tiles so they do not clash with them.
         /// </summary>
         Explosion = 20,
         Player = 30,
+        Space = Empty,
+        DirtClearing = DirtEdge,
+        DirtCleared = ClearingDirt,
     }
 }

@@ -146,7 +146,7 @@ namespace PebbleDash2
 			/// if within bounds of the camera
 			/// draw the current frame sprite in its location relative to camera view
 
-			Rectangle camBounds = new Rectangle(camera.GetX(), camera.GetY(), Game1.GameWidth, Game1.GameHeight);
+			Rectangle camBounds = new Rectangle(camera.GetX(), camera.GetY(), Game1.ScreenWidth, Game1.ScreenHeight);
 			foreach (Explosion e in explosions)
 			{
 				// Tests only the top-left corner with strict bounds, so an explosion partly on

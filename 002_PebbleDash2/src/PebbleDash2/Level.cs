@@ -43,6 +43,7 @@ namespace PebbleDash2
 
         // Tile set and viewport dimensions
         public const int NumTiles = 11;
+        public const int TileSize = 64;
         public const int TileWidth = 64;
         public const int TileHeight = 64;
         public const int HalfTileWidth = 32;
@@ -612,7 +613,7 @@ namespace PebbleDash2
             exits = new List<Point>();
             fallingObjects = new List<FallingObject>();
 
-            StringBuilder fileName = new StringBuilder("levels\\");
+            StringBuilder fileName = new StringBuilder("levels" + Path.DirectorySeparatorChar);
             fileName.Append("bd");
             fileName.Append(levelNum);
             fileName.Append(".lvl");

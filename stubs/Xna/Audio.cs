@@ -83,9 +83,11 @@ namespace Microsoft.Xna.Framework.Audio
 
         public void Stop(AudioStopOptions options)
         {
-            AudioEngine.Print("stop", name);
             if (IsPlaying)
+            {
+                AudioEngine.Print("stop", name);
                 bank.playing--;
+            }
             IsPlaying = false;
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for XNA Framework 3.1 content loading: assets are read from plain files under the
 // content root instead of compiled .xnb files.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;

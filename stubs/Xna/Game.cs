@@ -197,7 +197,7 @@ namespace Microsoft.Xna.Framework
             Update(gameTime);
             Draw(gameTime);
 
-            string screen = string.Join(" | ", GraphicsDevice.FrameTexts).Replace('\n', ' ');
+            string screen = string.Join(" | ", GraphicsDevice.FrameTexts.Select(t => t.Text)).Replace('\n', ' ');
             if (screen != lastScreen)
             {
                 Console.WriteLine("[frame {0}] screen: {1}", frames, screen);

@@ -94,7 +94,7 @@ namespace Microsoft.Xna.Framework.Storage
         /// </summary>
         public StorageContainer OpenContainer(string titleName)
         {
-            string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SavedGames", titleName);
+            string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "SavedGames", titleName);
             Directory.CreateDirectory(path);
             return new StorageContainer(path);
         }

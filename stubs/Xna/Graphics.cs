@@ -54,6 +54,16 @@ namespace Microsoft.Xna.Framework.Graphics
         public Color Color;
     }
 
+    /// <summary>
+    /// One text drawn to the screen in the current frame.
+    /// </summary>
+    public struct SpriteText
+    {
+        public string Text;
+        public Vector2 Position;
+        public Color Color;
+    }
+
     public class GraphicsDevice
     {
         private RenderTarget2D renderTarget;
@@ -74,7 +84,7 @@ namespace Microsoft.Xna.Framework.Graphics
         /// What the current frame drew to the screen (stand-in only).
         /// </summary>
         public List<SpriteDraw> FrameDraws { get; } = new List<SpriteDraw>();
-        public List<string> FrameTexts { get; } = new List<string>();
+        public List<SpriteText> FrameTexts { get; } = new List<SpriteText>();
 
         internal bool DrawingToScreen { get { return renderTarget == null; } }
 
@@ -237,7 +247,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color)
         {
             if (device.DrawingToScreen)
-                device.FrameTexts.Add(text);
+                device.FrameTexts.Add(new SpriteText { Text = text, Position = position, Color = color });
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,

@@ -140,9 +140,10 @@ namespace PebbleDash2.Tests
         /// <summary>
         /// From the start of the program into the saved level, picked on the main menu.
         /// </summary>
-        public static Game1 InLevel(uint levelNum)
+        public static Game1 InLevel(uint levelNum, bool trialMode = true)
         {
             Game1 game = AtMainMenu(levelNum);
+            Guide.IsTrialMode = trialMode;
             Press(game, 1, Buttons.A);
             Run(game, 3);
             Assert.NotNull(Level(game));
@@ -162,7 +163,7 @@ namespace PebbleDash2.Tests
         {
             Player player = Level(game).Player;
             Hold(direction);
-            for (int i = 0; i < tiles * 24 + 24 && tiles > 0; i++)
+            for (int i = tiles * 24 + 24; i > 0 && tiles > 0; i--)
             {
                 int x = player.X, y = player.Y;
                 game.Tick();

@@ -40,8 +40,8 @@ namespace Microsoft.Xna.Framework.Content
                 asset = LoadPng(path);
             else if (typeof(T) == typeof(SpriteFont))
             {
-                XElement asset0 = XDocument.Load(path).Descendants("Asset").First();
-                asset = new SpriteFont((float)asset0.Element("Size"), (float)asset0.Element("Spacing"));
+                XElement description = XDocument.Load(path).Descendants("Asset").First();
+                asset = new SpriteFont((float)description.Element("Size"), (float)description.Element("Spacing"));
             }
             else if (typeof(T) == typeof(Effect))
                 asset = new Effect();

@@ -23,7 +23,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class GamerPrivileges
     {
-        public bool AllowPurchaseContent { get; internal set; }
+        public bool AllowPurchaseContent { get; }
     }
 
     public class SignedInGamer
@@ -31,7 +31,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         private SignedInGamer() { }
 
         public GamerPresence Presence { get; } = new GamerPresence();
-        public bool IsSignedInToLive { get; internal set; }
+        public bool IsSignedInToLive { get; }
         public GamerPrivileges Privileges { get; } = new GamerPrivileges();
     }
 

@@ -6,14 +6,14 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    public enum SpriteBlendMode { None, AlphaBlend, Additive }
-    public enum SpriteSortMode { Deferred, Immediate, Texture, BackToFront, FrontToBack }
+    public enum SpriteBlendMode { AlphaBlend, Additive }
+    public enum SpriteSortMode { Deferred, Immediate, Texture }
     public enum SaveStateMode { None, SaveState }
-    public enum SpriteEffects { None, FlipHorizontally, FlipVertically }
+    public enum SpriteEffects { None }
     public enum SurfaceFormat { Color }
-    public enum TextureUsage { None, Linear }
-    public enum SetDataOptions { None, Discard, NoOverwrite }
-    public enum Blend { Zero, One, SourceAlpha, InverseSourceAlpha, DestinationColor }
+    public enum TextureUsage { Linear }
+    public enum SetDataOptions { None }
+    public enum Blend { One, DestinationColor }
 
     public class PresentationParameters
     {

@@ -14,7 +14,7 @@ namespace Microsoft.Xna.Framework.Input
     {
         DPadUp = 1, DPadDown = 2, DPadLeft = 4, DPadRight = 8,
         Start = 16, Back = 32, LeftShoulder = 256, RightShoulder = 512,
-        A = 4096, B = 8192, X = 16384, Y = 32768,
+        A = 4096, B = 8192, X = 16384,
         LeftThumbstickLeft = 1 << 21, LeftThumbstickUp = 1 << 22, LeftThumbstickDown = 1 << 23, LeftThumbstickRight = 1 << 24,
         RightThumbstickUp = 1 << 25, RightThumbstickDown = 1 << 26, RightThumbstickRight = 1 << 27, RightThumbstickLeft = 1 << 28
     }

@@ -76,7 +76,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static StorageDevice EndShowStorageDeviceSelector(IAsyncResult result)
         {
-            return new StorageDevice();
+            return StorageDevice.TheDevice;
         }
     }
 }
@@ -85,7 +85,9 @@ namespace Microsoft.Xna.Framework.Storage
 {
     public class StorageDevice
     {
-        internal StorageDevice() { }
+        internal static readonly StorageDevice TheDevice = new StorageDevice();
+
+        private StorageDevice() { }
 
         public bool IsConnected { get { return true; } }
 

@@ -138,7 +138,7 @@ namespace Microsoft.Xna.Framework
         internal static long Frame;
         internal GraphicsDeviceManager graphicsManager;
         private readonly List<IGameComponent> notYetInitialized = new List<IGameComponent>();
-        private bool initialized, started, exiting;
+        private bool initialized, exiting;
         private long frames;
         private string lastScreen;
 
@@ -183,9 +183,8 @@ namespace Microsoft.Xna.Framework
         /// </summary>
         public void Tick()
         {
-            if (!started)
+            if (GraphicsDevice == null)
             {
-                started = true;
                 Frame = frames;
                 GraphicsDevice = graphicsManager.CreateDevice();
                 Initialize();

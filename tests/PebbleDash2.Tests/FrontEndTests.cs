@@ -13,6 +13,16 @@ namespace PebbleDash2.Tests
     /// </summary>
     public class FrontEndTests
     {
+        /// <summary>
+        /// From the main menu: down to OPTIONS and A, until the options menu shows the text.
+        /// </summary>
+        private static void OpenOptions(Game1 game, string shown)
+        {
+            Driver.Press(game, 1, Buttons.DPadDown);
+            Driver.Press(game, 1, Buttons.A);
+            Driver.RunUntilScreen(game, shown);
+        }
+
         [Fact]
         public void TitleDropsTheLogoRunsFireworksAndStartOnAnyPadPicksIt()
         {
@@ -69,9 +79,7 @@ namespace PebbleDash2.Tests
             Driver.RunUntilScreen(game, "EXIT GAME");
             Assert.StartsWith("LEVEL: 1 |", Driver.Screen(game));
 
-            Driver.Press(game, 1, Buttons.DPadDown);
-            Driver.Press(game, 1, Buttons.A);
-            Driver.RunUntilScreen(game, "MUSIC");
+            OpenOptions(game, "MUSIC");
             Assert.Equal("LEVEL: 1 | MUSIC: OFF | SOUND: OFF | CREDITS | OK", Driver.Screen(game));
         }
 
@@ -79,9 +87,7 @@ namespace PebbleDash2.Tests
         public void OptionsToggleInPlaceAndOnlyOkKeepsAndSavesAChange()
         {
             Game1 game = Driver.AtMainMenu();
-            Driver.Press(game, 1, Buttons.DPadDown);
-            Driver.Press(game, 1, Buttons.A);
-            Driver.RunUntilScreen(game, "MUSIC: ON | SOUND: ON");
+            OpenOptions(game, "MUSIC: ON | SOUND: ON");
 
             // A flips music in place; right flips it back, and again.
             Driver.Press(game, 1, Buttons.A);
@@ -99,9 +105,7 @@ namespace PebbleDash2.Tests
             Assert.False(File.Exists(Driver.SavePath));
 
             // OK with music turned off stops the menu music at once and saves.
-            Driver.Press(game, 1, Buttons.DPadDown);
-            Driver.Press(game, 1, Buttons.A);
-            Driver.RunUntilScreen(game, "MUSIC: ON");
+            OpenOptions(game, "MUSIC: ON");
             int mark = Driver.Mark();
             Driver.Press(game, 1, Buttons.A);
             Driver.Press(game, 1, Buttons.DPadUp);
@@ -115,17 +119,13 @@ namespace PebbleDash2.Tests
 
             // OK with nothing changed saves nothing; music back on starts it.
             File.Delete(Driver.SavePath);
-            Driver.Press(game, 1, Buttons.DPadDown);
-            Driver.Press(game, 1, Buttons.A);
-            Driver.RunUntilScreen(game, "MUSIC: OFF");
+            OpenOptions(game, "MUSIC: OFF");
             Driver.Press(game, 1, Buttons.DPadUp);
             Driver.Press(game, 1, Buttons.A);
             Driver.RunUntilScreen(game, "EXIT GAME");
             Assert.False(File.Exists(Driver.SavePath));
 
-            Driver.Press(game, 1, Buttons.DPadDown);
-            Driver.Press(game, 1, Buttons.A);
-            Driver.RunUntilScreen(game, "MUSIC: OFF");
+            OpenOptions(game, "MUSIC: OFF");
             mark = Driver.Mark();
             Driver.Press(game, 1, Buttons.A);
             Driver.Press(game, 1, Buttons.DPadUp);
@@ -139,9 +139,7 @@ namespace PebbleDash2.Tests
         public void CreditsShowOverFireworksAndBFadesBackToOptions()
         {
             Game1 game = Driver.AtMainMenu();
-            Driver.Press(game, 1, Buttons.DPadDown);
-            Driver.Press(game, 1, Buttons.A);
-            Driver.RunUntilScreen(game, "CREDITS");
+            OpenOptions(game, "CREDITS");
             Driver.Press(game, 1, Buttons.DPadDown);
             Driver.Press(game, 1, Buttons.DPadDown);
             Driver.Press(game, 1, Buttons.A);

@@ -310,13 +310,12 @@ namespace Fireworks
 
             //Restore the back buffer and read back the faded result
             GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
-            // The faded result replaces the current texture. The pixel buffer then holds the faded
-            // image, and particles are drawn over it, so older pixels keep dimming frame after
-            // frame.
-            tex[curTex] = renderTarget.GetTexture();
+            // The faded result is read into the pixel buffer, and Draw writes it back into the
+            // current texture with the particles drawn over it, so older pixels keep dimming
+            // frame after frame.
             // DrawPreProcess has to run before Draw in every frame. Without it, Draw would draw
             // onto pixels that were never faded, and trails would not fade.
-            tex[curTex].GetData<uint>(pix0);
+            renderTarget.GetTexture().GetData<uint>(pix0);
 
         }
 

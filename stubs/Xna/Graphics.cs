@@ -13,7 +13,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SurfaceFormat { Color }
     public enum TextureUsage { Linear }
     public enum SetDataOptions { None }
-    public enum Blend { One, DestinationColor }
+    public enum Blend { Zero, One, DestinationColor }
 
     public class PresentationParameters
     {
@@ -126,6 +126,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public class Texture2D
     {
         internal readonly uint[] pixels;
+        internal bool ofRenderTarget;
 
         public Texture2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, TextureUsage usage,
             SurfaceFormat format)
@@ -146,8 +147,13 @@ namespace Microsoft.Xna.Framework.Graphics
             MemoryMarshal.Cast<uint, T>(pixels.AsSpan()).Slice(0, data.Length).CopyTo(data);
         }
 
+        /// <summary>
+        /// As on the device, a render target's texture is written only by drawing into its target.
+        /// </summary>
         public void SetData<T>(T[] data, int startIndex, int elementCount, SetDataOptions options) where T : struct
         {
+            if (ofRenderTarget)
+                throw new InvalidOperationException("SetData on a render target's texture");
             MemoryMarshal.Cast<T, uint>(data.AsSpan(startIndex, elementCount)).CopyTo(pixels);
         }
     }
@@ -166,7 +172,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, SurfaceFormat format)
         {
-            texture = new Texture2D(width, height);
+            texture = new Texture2D(width, height) { ofRenderTarget = true };
         }
 
         public Texture2D GetTexture()

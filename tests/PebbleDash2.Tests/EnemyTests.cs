@@ -70,6 +70,14 @@ namespace PebbleDash2.Tests
                 Assert.Equal((byte)TileType.Space, level[enemy.X, enemy.Y]);
             }
             Assert.Equal((5, 1), (enemy.X, enemy.Y));
+
+            // The nearer way is a dead end; the search still finds the long way round.
+            level = Grid("########", "#   #  #", "# ###  #", "#      #", "########");
+            enemy = new Enemy(Enemy.Type.FollowPlayer, 1, 1, EnemyDirection.Right);
+            enemies = new List<Enemy> { enemy };
+            for (int i = 0; i < 8; i++)
+                Assert.True(Step(enemy, level, enemies, 5, 1));
+            Assert.Equal((5, 1), (enemy.X, enemy.Y));
         }
 
         [Fact]

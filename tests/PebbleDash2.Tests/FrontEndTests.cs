@@ -147,7 +147,10 @@ namespace PebbleDash2.Tests
             Assert.StartsWith("Programming ..... | Level Design", Driver.Screen(game));
             Assert.Contains(game.GraphicsDevice.FrameDraws, d => d.Texture.Width == 384 && d.Texture.Height == 256);
 
-            Driver.Press(game, 1, Buttons.Back);
+            // Held Back finishes the credits with one fade.
+            Driver.Run(game, 120);
+            Driver.Press(game, 2, Buttons.Back);
+            Assert.Single(game.Components.OfType<Transition.FadeInOut>());
             Driver.RunUntilScreen(game, "MUSIC: ON | SOUND: ON | CREDITS | OK");
         }
 
@@ -164,6 +167,16 @@ namespace PebbleDash2.Tests
             Driver.Run(game, 30);
             Assert.Equal("LEVEL: 1 | PLAY LEVEL | OPTIONS | EXIT GAME", Driver.Screen(game));
             Assert.True(Guide.IsTrialMode);
+
+            // A box finished from outside takes its buttons with it.
+            GameMessageBox box = new GameMessageBox(game, "Level Complete!", true, true);
+            game.Components.Add(box);
+            Driver.Run(game, 30);
+            PulseButton[] buttons = { Driver.Field<PulseButton>(box, "button"), Driver.Field<PulseButton>(box, "buyNowButton") };
+            Assert.All(buttons, b => Assert.Contains(b, game.Components));
+            box.FinishDisplaying();
+            Driver.Run(game, 30);
+            Assert.All(buttons, b => Assert.DoesNotContain(b, game.Components));
         }
 
         [Fact]

@@ -149,8 +149,13 @@ namespace PebbleDash2.Tests
         public void DarkLevelsUseTheDarkerLightAndTheCameraFollowsAndPans()
         {
             Game1 game = Driver.InLevel(6);
-            Assert.Equal(512, Driver.Field<Texture2D>(Driver.Level(game).CavernLight, "texLight").Width);
+            Level level = Driver.Level(game);
+            Assert.Equal(512, Driver.Field<Texture2D>(level.CavernLight, "texLight").Width);
             Assert.Equal(0, Tile(game, 0, 0));
+            // The light multiplies the scene.
+            Assert.Equal(Blend.Zero, game.GraphicsDevice.RenderState.DestinationBlend);
+            level.LoadLevel(1);
+            Assert.Equal(1024, Driver.Field<Texture2D>(level.CavernLight, "texLight").Width);
 
             game = Driver.InLevel(8, false);
             Camera camera = Driver.Field<Camera>(game, "camera");

@@ -83,10 +83,10 @@ namespace PebbleDash2
         public override void Draw(GameTime gameTime)
         {
             spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.SaveState);
-            // DestinationColor times source plus destination: lit areas brighten the scene, dark
-            // areas leave it nearly unchanged.
+            // DestinationColor times source and nothing of the destination: the scene is
+            // multiplied by the light, so lit areas keep it and dark areas darken it.
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.DestinationColor;
-            Game.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+            Game.GraphicsDevice.RenderState.DestinationBlend = Blend.Zero;
             spriteBatch.Draw(texRender, Vector2.Zero, new Color(255, 255, 255, 245));
             spriteBatch.End();
 

@@ -118,11 +118,11 @@ namespace PebbleDash2
             if (rnd.Next(100) == 1)
                 fireworks.AddFirework();
 
-            // This check runs on every update while either button is held, not only on the first
-            // press.
-            if (gamePadState.Buttons.B == ButtonState.Pressed || gamePadState.Buttons.Back == ButtonState.Pressed)
+            // This check runs only while showing, so holding either button finishes the screen
+            // once.
+            if (state == State.Showing && (gamePadState.Buttons.B == ButtonState.Pressed || gamePadState.Buttons.Back == ButtonState.Pressed))
             {
-                // A fade transition is queued on every update that sees the button held.
+                // One fade transition is queued as the screen finishes.
                 Game.Components.Add(new Transition.FadeInOut(Game));
                 state = State.Finished;
                 Game.Components.Remove(button);
@@ -156,10 +156,6 @@ namespace PebbleDash2
             spriteBatch.DrawString(spriteFontCredits, "[ BACK ]", new Vector2(850, 580), Color.WhiteSmoke);
 
             spriteBatch.End();
-
-            // Once Finished, each Draw call adds another fade component.
-            if (state == State.Finished)
-                Game.Components.Add(new Transition.FadeInOut(Game));
 
             base.Draw(gameTime);
         }

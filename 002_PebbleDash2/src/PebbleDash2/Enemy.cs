@@ -120,8 +120,8 @@ namespace PebbleDash2
         public Enemy(Type itsType, short startX, short startY, EnemyDirection startDir)
         {
             type = itsType;
-            x = startX;
-            y = startY;
+            x = destX = startX;
+            y = destY = startY;
             dir = startDir;
             frame = 1;
             isMoving = false;
@@ -303,10 +303,14 @@ namespace PebbleDash2
             // Determine if there are already movements left
             if (waypoints.Count > 0)
             {
-                // If the popped step is blocked, isMoving stays false and that step is lost; the
-                // next call goes on with whatever waypoints remain.
+                // If the popped step is blocked, isMoving stays false and the rest of the route is
+                // dropped, so the next call finds a new one from where the enemy stands.
                 dir = waypoints.Pop();
                 isMoving = MoveEnemy(dir, level, enemies);
+                if (!isMoving)
+                {
+                    waypoints.Clear();
+                }
                 return isMoving;
             }
 
@@ -520,9 +524,6 @@ namespace PebbleDash2
                         cheapestCostLocation = i;
                         hasFoundValidLocation = true;
                     }
-
-                    // finished with tile (a tile cannot be closed twice or the loop never finishes)
-                    lstNodes[i].isClosed = true;
                 }
             }
 

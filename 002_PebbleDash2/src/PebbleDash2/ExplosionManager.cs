@@ -106,7 +106,7 @@ namespace PebbleDash2
 				else
 				{
 					explosions[c].time -= gameTime.ElapsedGameTime.TotalMilliseconds;
-					if (explosions[c].time < 0)
+					if (explosions[c].time <= 0)
 					{
 						if (null == toRemove)
 							toRemove = new List<Explosion>();
@@ -149,9 +149,8 @@ namespace PebbleDash2
 			Rectangle camBounds = new Rectangle(camera.GetX(), camera.GetY(), Game1.ScreenWidth, Game1.ScreenHeight);
 			foreach (Explosion e in explosions)
 			{
-				// Tests only the top-left corner with strict bounds, so an explosion partly on
-				// screen or exactly on an edge is not drawn.
-				if (e.x > camBounds.Left && e.x < camBounds.Right && e.y > camBounds.Top && e.y < camBounds.Bottom)
+				// Draws any 64-pixel explosion that is at least partly on screen.
+				if (e.x + 64 > camBounds.Left && e.x < camBounds.Right && e.y + 64 > camBounds.Top && e.y < camBounds.Bottom)
 					spriteBatch.Draw(tileSet, new Vector2(e.x - camera.GetX(), e.y - camera.GetY()), e.frameRect, colExplosion);
 			}
 

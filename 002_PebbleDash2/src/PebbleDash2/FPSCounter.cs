@@ -50,9 +50,9 @@ namespace PebbleDash2
             // Counted in Draw, so it measures drawn frames, which can differ from update count.
             fps++;
 
-            // Uses the Seconds component, which wraps to 0 each minute; the count then stops
-            // updating until it passes lastTime again.
-            if (lastTime < gameTime.TotalGameTime.Seconds)
+            // Uses the Seconds component, which wraps to 0 each minute, so any change of second
+            // ends the count.
+            if (lastTime != gameTime.TotalGameTime.Seconds)
             {
                 displayFPS = fps.ToString();
                 fps = 0;

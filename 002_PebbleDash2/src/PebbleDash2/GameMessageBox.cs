@@ -124,6 +124,8 @@ namespace PebbleDash2
         /// </summary>
         public void FinishDisplaying()
         {
+            Game.Components.Remove(button);
+            Game.Components.Remove(buyNowButton);
             state = State.Shrink;
         }
 

@@ -127,12 +127,12 @@ namespace PebbleDash2
 					trackOrder[c] = c;
 				}
 
-				// random.Next(c) returns 0..c-1, so an element never swaps with itself; with two
-				// tracks the shuffle always gives {1, 0}.
+				// random.Next(c + 1) returns 0..c, so an element may also stay where it is and
+				// every order is equally likely.
 				for (int c = InGameMusicTracks.Length - 1; c >= 0; c--)
 				{
 					int temp = trackOrder[c];
-					int swapWith = random.Next(c);
+					int swapWith = random.Next(c + 1);
 					trackOrder[c] = trackOrder[swapWith];
 					trackOrder[swapWith] = temp;
 				}

@@ -695,6 +695,7 @@ namespace PebbleDash2
             }
 
             // This one reads level data to make any determinations that it needs
+            info.isDarkLevel = false;
             if (level[0, 0] == (byte)TileType.DarkLevel)
             {
                 info.isDarkLevel = true;

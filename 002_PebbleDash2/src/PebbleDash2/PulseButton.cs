@@ -139,9 +139,9 @@ namespace PebbleDash2
 
             if (nextWaitTime == 0)
             {
-                // A zero deadline means none is set yet; it is then based on elapsed time, not
-                // total, so it expires on the next check.
-                nextWaitTime = gameTime.ElapsedGameTime.TotalMilliseconds + GetWaitTime(actions[curAction]);
+                // A zero deadline means none is set yet; it is then based on total time, so the
+                // first action gets its full time.
+                nextWaitTime = gameTime.TotalGameTime.TotalMilliseconds + GetWaitTime(actions[curAction]);
             }
 
             if (nextWaitTime < gameTime.TotalGameTime.TotalMilliseconds) {

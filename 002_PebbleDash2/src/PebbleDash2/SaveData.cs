@@ -190,13 +190,15 @@ namespace PebbleDash2
                         }
                     }
 
-                    // Stays unset if reading fails, since the exception is swallowed here.
                     loading = false;
                     loaded = true;
                 }
                 catch (Exception)
                 {
-
+                    // A save that can't be read ends the load as cancelled, so the caller goes on
+                    // without it.
+                    loading = false;
+                    cancelled = true;
                 }
             }
 

@@ -53,9 +53,8 @@ namespace PebbleDash2
 
         public override void Initialize()
         {
-            // Width / Height is integer division, so 1280 by 720 gives 1, times 1.2 gives an
-            // aspect of 1.2.
-            Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(25.0f), Game.GraphicsDevice.Viewport.Width / Game.GraphicsDevice.Viewport.Height * 1.2f, 1.0f, 150.0f);
+            // The width is taken as a float, so 1280 by 720 gives 1.78, times 1.2.
+            Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(25.0f), (float)Game.GraphicsDevice.Viewport.Width / Game.GraphicsDevice.Viewport.Height * 1.2f, 1.0f, 150.0f);
             Matrix view = Matrix.CreateLookAt(new Vector3(0, 0, 135), Vector3.Zero, Vector3.Up);
 
             numLetters = exitModel.Meshes.Count;

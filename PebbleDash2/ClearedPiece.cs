@@ -80,7 +80,7 @@ namespace PebbleDash2
 			spriteBatch = new SpriteBatch(Game.GraphicsDevice);
 			switch (piece)
 			{
-				case (TileType.DirtEdge):
+				case (TileType.DirtClearing):
 				case (TileType.Dirt):
 					lifeTime = DirtLifeTime;
 
@@ -110,7 +110,7 @@ namespace PebbleDash2
 			float percentage;
 			switch (piece)
 			{
-				case (TileType.DirtEdge):
+				case (TileType.DirtClearing):
 				case (TileType.Dirt):
 					// Goes from 1 toward 0 as time runs out; a dirt tile with 100 of 200 ms left
 					// shows 32 of 64 pixels.
@@ -159,7 +159,7 @@ namespace PebbleDash2
 			if (lifeTime <= 0)
 			{
 				if(itemToClear != null)
-					itemToClear[TileX, TileY] = (byte)TileType.Empty;
+					itemToClear[TileX, TileY] = (byte)TileType.Space;
 				Dispose();
 			}
 
@@ -171,7 +171,7 @@ namespace PebbleDash2
 			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
 			switch (piece)
 			{
-				case (TileType.DirtEdge):
+				case (TileType.DirtClearing):
 				case (TileType.Dirt):
 					spriteBatch.Draw(tileTex, new Vector2(x + tileOffsetX - camera.GetX(), y + tileOffsetY - camera.GetY()), tileSrcRect, Color.White);
 					break;

@@ -22,7 +22,7 @@ namespace PebbleDash2
 
     public enum TileType
     {
-        Empty = 0,
+        Space = 0,
         Dirt,
         Wall,
         Boulder,
@@ -31,8 +31,8 @@ namespace PebbleDash2
         Door,
         UnlockedDoor,
         Exit,
-        DirtEdge,
-        ClearingDirt,
+        DirtClearing,
+        DirtCleared,
         /// <summary>
         /// Marks a dark level when found in cell [0, 0] of a level file.
         /// </summary>
@@ -42,8 +42,5 @@ namespace PebbleDash2
         /// </summary>
         Explosion = 20,
         Player = 30,
-        Space = Empty,
-        DirtClearing = DirtEdge,
-        DirtCleared = ClearingDirt,
     }
 }

@@ -69,7 +69,7 @@ namespace PebbleDash2
 			itemToClear = toClear;
 
 			// Draws after components with lower DrawOrder and before the explosions at 55.
-			DrawOrder = 6;
+			DrawOrder = ZOrder.ClearedPiece;
 		}
 
 		/// <summary>

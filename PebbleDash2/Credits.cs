@@ -50,7 +50,7 @@ namespace PebbleDash2
         public Credits(Game game)
             : base(game)
         {
-            DrawOrder = 5;
+            DrawOrder = ZOrder.Credits;
         }
 
         public State CurrentState

@@ -47,7 +47,7 @@ namespace PebbleDash2
 		public ExplosionManager(Game game, Camera cam) : base(game)
 		{
 			camera = cam;
-			DrawOrder = 55;
+			DrawOrder = ZOrder.Explosion;
 		}
 
 

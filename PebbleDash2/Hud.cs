@@ -23,7 +23,7 @@ namespace PebbleDash2
     public Hud(Game game):base(game)
     {
       // High draw order keeps the HUD above the menu (3) and other components.
-      DrawOrder = 70;
+      DrawOrder = ZOrder.HUD;
     }
 
     public override void Initialize()

@@ -481,7 +481,7 @@ namespace PebbleDash2
             Components = game.Components;
 
             // Append the level to the base draw order (player = 50)
-            DrawOrder = 30;
+            DrawOrder = ZOrder.LevelTiles;
         }
         #endregion
 
@@ -704,7 +704,7 @@ namespace PebbleDash2
 
             // Set up the shadowing for this level
             light = new CavernLight(Game,info.isDarkLevel?texLight:texNormalLight, player, camera, 130);
-            light.DrawOrder = 60; // Bring the level in to foreground...
+            light.DrawOrder = ZOrder.CavernLight; // Bring the level in to foreground...
             light.Initialize();
             Components.Add(light);
 
@@ -752,7 +752,7 @@ namespace PebbleDash2
 
             // Spawn a fireworks show.. yeah!
             Components.Add(fireworks = new Fireworks.Fireworks(Game, fadeEffect));
-            fireworks.DrawOrder = 80;
+            fireworks.DrawOrder = ZOrder.Fireworks;
         }
 
         /// <summary>	

@@ -104,7 +104,7 @@ namespace PebbleDash2
 		public Menu(Game game) : base(game)
     {
       //so the HUD can draw on top of it
-      DrawOrder = 3;      
+      DrawOrder = ZOrder.Menu;      
     }
 		#endregion Constructor
 

@@ -22,7 +22,7 @@ namespace PebbleDash2
             spriteBatch = spBatch;
             texBg = background;
             camera = cam;
-            DrawOrder = 1;
+            DrawOrder = ZOrder.Background;
         }
 
         public override void Initialize()

@@ -47,7 +47,7 @@ namespace PebbleDash2
             : base(game)
         {
             camera = cam;
-            DrawOrder = 50;
+            DrawOrder = ZOrder.Particles;
             tex = texParticle;
             minLife = minLifeTime;
             maxLife = maxLifeTime;

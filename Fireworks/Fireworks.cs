@@ -245,7 +245,7 @@ namespace Fireworks
                         //If the particle's life runs out or it leaves the window, it is retired
                         if (bit_l[i] == 0 || particle_px[i] < 0 || particle_py[i] < 0 || particle_px[i] > m_nAppX || particle_py[i] > (m_nAppY - 3))
                         {
-                            bit_c[i] = 4278190080u;
+                            bit_c[i] = Color.Black.PackedValue;
                             // Setting the state back to 0 makes the slot available to
                             // AddFireworkInternal again.
                             bit_f[i] = 0;

@@ -69,12 +69,12 @@ namespace PebbleDash2
     /// </summary>
     public float GetXOffset()
     {
-      return (int)(x % 64.0f);
+      return (int)(x % Level.TileSize);
     }
 
     public float GetYOffset()
     {
-      return (int)(y % 64.0f);
+      return (int)(y % Level.TileSize);
     }
 
     #endregion

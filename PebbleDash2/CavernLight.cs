@@ -36,7 +36,7 @@ namespace PebbleDash2
 
         public override void Initialize()
         {
-            rt = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, 1, SurfaceFormat.Color);
+            rt = new RenderTarget2D(Game.GraphicsDevice, Game1.ScreenWidth, Game1.ScreenHeight, 1, SurfaceFormat.Color);
             halfWidth = texLight.Width / 2;
             halfHeight = texLight.Height / 2;
 

@@ -67,11 +67,11 @@ namespace PebbleDash2
         /// </summary>
         public int XOffset
         {
-            get { return (int)(xOffset % 64f); }
+            get { return (int)(xOffset % Level.TileSize); }
         }
         public int YOffset
         {
-            get { return (int)(yOffset % 64f); }
+            get { return (int)(yOffset % Level.TileSize); }
         }
         public EnemyDirection Direction
         {
@@ -605,7 +605,7 @@ namespace PebbleDash2
                     xOffset -= (timeImpact * WidthMovementPerFrame);
                     // Any overshoot past 64 is dropped, not carried over, so each tile move takes
                     // a whole number of updates.
-                    if (xOffset <= -64f)
+                    if (xOffset <= -Level.TileSize)
                     {
                         x = destX;
                         xOffset = 0;
@@ -614,7 +614,7 @@ namespace PebbleDash2
                 break;
                 case EnemyDirection.Right:
                     xOffset += (timeImpact * WidthMovementPerFrame);
-                    if (xOffset >= 64f)
+                    if (xOffset >= Level.TileSize)
                     {
                         x = destX;
                         xOffset = 0;
@@ -623,7 +623,7 @@ namespace PebbleDash2
                 break;
                 case EnemyDirection.Up:
                     yOffset -= (timeImpact * HeightMovementPerFrame);
-                    if (yOffset <= -64f)
+                    if (yOffset <= -Level.TileSize)
                     {
                         y = destY;
                         yOffset = 0;
@@ -632,7 +632,7 @@ namespace PebbleDash2
                 break;
                 case EnemyDirection.Down:
                     yOffset += (timeImpact * HeightMovementPerFrame);
-                    if (yOffset >= 64f)
+                    if (yOffset >= Level.TileSize)
                     {
                         y = destY;
                         yOffset = 0;

@@ -75,7 +75,7 @@ namespace PebbleDash2
 		{
 			// Takes tile coordinates and stores pixels, 64 per tile; tile (3, 2) becomes (192,
 			// 128).
-			explosions.Add(new Explosion(x * 64, y * 64));
+			explosions.Add(new Explosion(x * Level.TileSize, y * Level.TileSize));
 		}
 
 		/// <summary>

@@ -344,7 +344,7 @@ namespace PebbleDash2
                         startButtonReleased = false;
                         // This sets a 300 ms cooldown so one Start press cannot pause and then
                         // resume or re-pause in later frames.
-                        moveTimes.Paused = gameTime.TotalGameTime.TotalMilliseconds + 300;
+                        moveTimes.Paused = gameTime.TotalGameTime.TotalMilliseconds + MoveTimers.MoveTimeWait;
                     }
 
                     //Check for death (load up menu)

@@ -317,8 +317,8 @@ namespace PebbleDash2
             Vector2 downVelocity = new Vector2((float)(random.Next(20) - 10), (float)(-(random.Next(100))));
             // Tile coordinates times 64 pixels; posY sits 5 pixels above the bottom of the cell
             // below, e.g. y=3 gives 251.
-            float posX = fallingObj.x * 64;
-            float posY = (fallingObj.y + 1) * 64 - 5;
+            float posX = fallingObj.x * TileSize;
+            float posY = (fallingObj.y + 1) * TileSize - 5;
 
             // The random step of 4 to 7 pixels spreads roughly 8 to 14 particles across the
             // 64-pixel tile width.
@@ -380,7 +380,7 @@ namespace PebbleDash2
                             // The offset starts at a full tile and is eased back to zero by
                             // UpdateOffsets, so the sprite is drawn one tile above its new cell
                             // and slides down.
-                            fallingObj.offsetY = 64.0f;
+                            fallingObj.offsetY = TileSize;
 
                             // Only play the sound on new or the first falling object and no others
                             if (fallingObj.isFalling == false)
@@ -405,7 +405,7 @@ namespace PebbleDash2
                                 level[fallingObj.x, fallingObj.y] = 0;
                                 fallingObj.x--;
                                 level[fallingObj.x, fallingObj.y] = junk;
-                                fallingObj.offsetX = -64.0f;
+                                fallingObj.offsetX = -TileSize;
                                 // A rolled object skips the landing logic for this tick; the
                                 // continue moves on to the next object in the list.
                                 continue;
@@ -422,7 +422,7 @@ namespace PebbleDash2
                                 level[fallingObj.x, fallingObj.y] = 0;
                                 fallingObj.x++;
                                 level[fallingObj.x, fallingObj.y] = junk;
-                                fallingObj.offsetX = 64.0f;
+                                fallingObj.offsetX = TileSize;
                                 continue;
                             }
                         }
@@ -567,13 +567,13 @@ namespace PebbleDash2
             for (int i = 0; i != NumTilesX; i++)
             {
                 // Screen-cell to pixel offset, e.g. column 5 starts at 320 pixels.
-                tileLUTx[i] = i * 64;
+                tileLUTx[i] = i * TileWidth;
             }
 
             tileLUTy = new int[NumTilesY];
             for (int i = 0; i != NumTilesY; i++)
             {
-                tileLUTy[i] = i * 64;
+                tileLUTy[i] = i * TileHeight;
             }
 
             // Lookup for dirt edges
@@ -583,7 +583,7 @@ namespace PebbleDash2
                 // The first eight edge masks come from the row at y=128 and the other eight from
                 // y=192, each 64 pixels wide.
                 int y = i < 8 ? 128 : 192;
-                dirtRectLUT[i] = new Rectangle((i % 8) * 64, y, 64, 64);
+                dirtRectLUT[i] = new Rectangle((i % 8) * TileWidth, y, TileWidth, TileHeight);
             }
 
             // Lookup for enemy source rectangle offsets (aka locations ON a spritesheet)
@@ -731,7 +731,7 @@ namespace PebbleDash2
             if(levelNum == 23)
             {
                 // Level 23 gets this cell overwritten after loading.
-                level[14, 12] = 5;
+                level[14, 12] = (byte)TileType.Key;
                 
             }
         }
@@ -953,8 +953,8 @@ namespace PebbleDash2
         void AddDirtParticles(int x, int y, Direction dir, GameTime gameTime)
         {
             // Create an X/Y position of the dirt shift
-            float xCoord = (float)(x * 64);
-            float yCoord = (float)(y * 64);
+            float xCoord = x * TileSize;
+            float yCoord = y * TileSize;
 
             Vector2 leftVelocity, downVelocity;
             Vector2 positionVector = new Vector2(xCoord, yCoord);
@@ -973,7 +973,7 @@ namespace PebbleDash2
                     leftVelocity = new Vector2((float)random.Next(10), (float)(-20 - random.Next(20)));
                     downVelocity = new Vector2((float)random.Next(20), Gravity + (float)random.Next(50));
 
-                    positionVector = new Vector2(xCoord, yCoord + 32.0f); // Bottom edge...
+                    positionVector = new Vector2(xCoord, yCoord + HalfTileHeight); // Bottom edge...
                     break;
 
                 case Direction.Right:
@@ -1003,7 +1003,7 @@ namespace PebbleDash2
             {
                 i += 1;
             }
-            float floor = (float)(i * 64) - 5;
+            float floor = i * TileSize - 5;
 
             // Add Super Duper ultra smooth dirt particles!
             for (i = 4; i < 40; i += random.Next(4, 10))
@@ -1059,7 +1059,7 @@ namespace PebbleDash2
                     }
                     hud.UpdateKeys(player.Keys);
                     SoundManager.Get().PlaySound("doorOpen");
-                    level[x, y] = 7; // Convert to opened door...
+                    level[x, y] = (byte)TileType.UnlockedDoor; // Convert to opened door...
                     break;
                 case TileType.Boulder:
                     int newBoulderPos;
@@ -1096,11 +1096,11 @@ namespace PebbleDash2
                                 newBoulder.x = newBoulderPos;
                                 if (dir == Direction.Left)
                                 {
-                                    newBoulder.offsetX = -64.0f;
+                                    newBoulder.offsetX = -TileSize;
                                 }
                                 else
                                 {
-                                    newBoulder.offsetX = 64.0f;
+                                    newBoulder.offsetX = TileSize;
                                 }
                             }
                             
@@ -1313,8 +1313,8 @@ namespace PebbleDash2
         public override void Draw(GameTime gameTime)
         {
             // Calculate camera view offsets into the screen
-            int xLoc = camera.GetX() / 64;
-            int yLoc = camera.GetY() / 64;
+            int xLoc = camera.GetX() / TileWidth;
+            int yLoc = camera.GetY() / TileHeight;
 
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState,
                 Matrix.CreateTranslation(-camera.GetXOffset(), -camera.GetYOffset(), 0.0f));
@@ -1386,11 +1386,11 @@ namespace PebbleDash2
                                             // Rotating around the sprite centre needs the
                                             // destination moved by half a tile to keep the tile in
                                             // place.
-                                            spriteBatch.Draw(texTiles, new Rectangle(tileLUTx[i] + 32, tileLUTy[j] + 32,
+                                            spriteBatch.Draw(texTiles, new Rectangle(tileLUTx[i] + HalfTileWidth, tileLUTy[j] + HalfTileHeight,
                                                 TileWidth, TileHeight),
                                                 srcRectLUT[level[xCoord, yCoord]], Color.White,
                                                 MathHelper.ToRadians(fallingObjAngle),
-                                                new Vector2(32.0f, 32.0f),
+                                                new Vector2(HalfTileWidth, HalfTileHeight),
                                                 SpriteEffects.None, 0.0f);
                                         }
                                         else //if gem

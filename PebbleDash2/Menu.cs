@@ -39,12 +39,12 @@ namespace PebbleDash2
     /// <summary>
     /// The logo rocks between plus and minus pi/128 radians, about 1.4 degrees.
     /// </summary>
-    private const float MaxAngle = 3.141592653589793f / 128.0f;
+    private const float MaxAngle = MathHelper.Pi / 128.0f;
 		#endregion Constants
 
 		#region Fields
 
-		Rectangle screenRect = new Rectangle(0, 0, 1280, 720);
+		Rectangle screenRect = new Rectangle(0, 0, Game1.ScreenWidth, Game1.ScreenHeight);
 
     Microsoft.Xna.Framework.Content.ContentManager content;
     SpriteBatch spriteBatch;
@@ -128,7 +128,7 @@ namespace PebbleDash2
 
       logoVelocity = new Vector2(0, 0);
       logoAcceleration = new Vector2(0, 100);
-      logoPos = new Vector2(150, -150);
+      logoPos = new Vector2(LogoLeft, -150);
 
       // This camera is never added to the components, so it stays at the origin and the particles
       // draw in screen coordinates.
@@ -169,7 +169,7 @@ namespace PebbleDash2
 		{
 			// Level numbers run from 1 up to the lower of the unlocked level and 30; anything else
 			// leaves the selection unchanged and returns false.
-			if (level == 0 || level > SaveData.data.unlockedLevel || level > 30)
+			if (level == 0 || level > SaveData.data.unlockedLevel || level > Game1.NumLevels)
 			{
 				return false;
 			}
@@ -336,7 +336,7 @@ namespace PebbleDash2
         // Allows one level step every 300 ms while the shoulder is held.
         if (moveTimers.MoveLeft < gameTime.TotalGameTime.TotalMilliseconds)
         {
-					moveTimers.MoveLeft = gameTime.TotalGameTime.TotalMilliseconds + 300;
+					moveTimers.MoveLeft = gameTime.TotalGameTime.TotalMilliseconds + MoveTimers.MoveTimeWait;
 
 					// At level 1, selectedLevel-1 is 0 on the unsigned value, which ChangeLevel
 					// refuses.
@@ -351,7 +351,7 @@ namespace PebbleDash2
       {
         if (moveTimers.MoveRight < gameTime.TotalGameTime.TotalMilliseconds)
         {
-					moveTimers.MoveRight = gameTime.TotalGameTime.TotalMilliseconds + 300;
+					moveTimers.MoveRight = gameTime.TotalGameTime.TotalMilliseconds + MoveTimers.MoveTimeWait;
 
 					if(!ChangeLevel(selectedLevel+1))
 						return;
@@ -538,7 +538,7 @@ namespace PebbleDash2
       {
         case State.FadeFromBlack:
           spriteBatch.Draw(texBackground, Vector2.Zero, Color.White);
-          spriteBatch.Draw(texFade, Vector2.Zero, new Rectangle(0, 0, 1280, 720), alphaColour);
+          spriteBatch.Draw(texFade, Vector2.Zero, new Rectangle(0, 0, Game1.ScreenWidth, Game1.ScreenHeight), alphaColour);
           break;
         case State.PressAToStart:
 				  spriteBatch.DrawString(levelSelectFont, pressAToStartString, new Vector2(550, 500), pressAColour);

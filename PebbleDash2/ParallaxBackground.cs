@@ -54,8 +54,8 @@ namespace PebbleDash2
 
             // Drawing from -xpos up to 1280+xpos adds an extra tile so no gap shows at the right
             // or bottom edge.
-            int xinc = 1280 + xpos;
-            int yinc = 720 + ypos;
+            int xinc = Game1.ScreenWidth + xpos;
+            int yinc = Game1.ScreenHeight + ypos;
 
             for (int y = -ypos; y < yinc; y += 240)
             {

@@ -184,7 +184,7 @@ namespace PebbleDash2
                             stream.Close();
 
                             // Any stored level above 30 is reset to 1.
-                            if (data.unlockedLevel > 30) {
+                            if (data.unlockedLevel > Game1.NumLevels) {
                                 data.unlockedLevel = 1;
                             }
                         }

@@ -332,7 +332,7 @@ namespace Fireworks
             this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
             // The 384 x 256 buffer is stretched over a 1280 x 720 area with alpha 150. Because of
             // the alpha, earlier screen content partly shows through.
-            this.spriteBatch.Draw(tex[curTex], new Rectangle(0, 0, 1280, 720), new Color((byte)255, (byte)255, (byte)255, (byte)150));
+            this.spriteBatch.Draw(tex[curTex], new Rectangle(0, 0, 1280, 720), new Color(255, 255, 255, 150));
             this.spriteBatch.End();
 
             // XNA does not allow SetData on a texture that is still bound to the device. The

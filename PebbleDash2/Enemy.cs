@@ -597,7 +597,7 @@ namespace PebbleDash2
             float timeImpact;
             // A ratio of elapsed time to one 60 Hz frame, so a 33 ms step counts as about 2 frames
             // of movement.
-            timeImpact = (float)((double)gameTime.ElapsedGameTime.TotalMilliseconds / OneFrame);
+            timeImpact = (float)(gameTime.ElapsedGameTime.TotalMilliseconds / OneFrame);
 
             switch (dir)
             {

@@ -225,7 +225,7 @@ namespace PebbleDash2
             // prompt instead of loading it.
             if (Guide.IsTrialMode && curLevelNum > NumTrialLevels + 1)
             {
-                curLevelNum = (UInt32)NumTrialLevels + 1;
+                curLevelNum = NumTrialLevels + 1;
             }
 
             // After the last level, curLevelNum goes back to NumLevels so a later restart stays in

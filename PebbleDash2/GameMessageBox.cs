@@ -137,8 +137,7 @@ namespace PebbleDash2
             // it at once.
             if (!buttonAReleased)
             {
-                GamePadButtons gps = Game1.gamePadState.Buttons;
-                if (gps.A == ButtonState.Released)
+                if (Game1.gamePadState.Buttons.A == ButtonState.Released)
                 {
                     buttonAReleased = true;
                 }
@@ -174,12 +173,8 @@ namespace PebbleDash2
                             state = State.Shrink;
                         }
 
-                        GamePadState buyState =
-                            GamePad.GetState(Game1.CurrentPlayer);
-                        GamePadButtons buyButtons = buyState.Buttons;
-
                         // The buy menu is called again on every frame that X stays held down.
-                        if (buyButtons.X == ButtonState.Pressed)
+                        if (GamePad.GetState(Game1.CurrentPlayer).Buttons.X == ButtonState.Pressed)
                         {
                             Helpers.ShowBuyMenu(Game, Game1.CurrentPlayer);
                         }

@@ -313,8 +313,8 @@ namespace PebbleDash2
             SoundManager.Get().PlaySound("land");
 
             // generic landing event
-            Vector2 upVelocity = new Vector2((float)(random.Next(10) - 5), (float)(-20 - random.Next(20)));
-            Vector2 downVelocity = new Vector2((float)(random.Next(20) - 10), (float)(-(random.Next(100))));
+            Vector2 upVelocity = new Vector2(random.Next(10) - 5, -20 - random.Next(20));
+            Vector2 downVelocity = new Vector2(random.Next(20) - 10, -random.Next(100));
             // Tile coordinates times 64 pixels; posY sits 5 pixels above the bottom of the cell
             // below, e.g. y=3 gives 251.
             float posX = fallingObj.x * TileSize;
@@ -962,23 +962,23 @@ namespace PebbleDash2
             switch (dir)
             {
                 case Direction.Up:
-                    leftVelocity = new Vector2((float)random.Next(10), (float)random.Next(20));
-                    downVelocity = new Vector2((float)random.Next(20), Gravity + (float)random.Next(50));
+                    leftVelocity = new Vector2(random.Next(10), random.Next(20));
+                    downVelocity = new Vector2(random.Next(20), Gravity + random.Next(50));
                     break;
                 case Direction.Left:
-                    leftVelocity = new Vector2((float)(30 + random.Next(50)), (float)random.Next(20));
-                    downVelocity = new Vector2((float)random.Next(50), Gravity + (float)random.Next(50));
+                    leftVelocity = new Vector2(30 + random.Next(50), random.Next(20));
+                    downVelocity = new Vector2(random.Next(50), Gravity + random.Next(50));
                     break;
                 case Direction.Down:
-                    leftVelocity = new Vector2((float)random.Next(10), (float)(-20 - random.Next(20)));
-                    downVelocity = new Vector2((float)random.Next(20), Gravity + (float)random.Next(50));
+                    leftVelocity = new Vector2(random.Next(10), -20 - random.Next(20));
+                    downVelocity = new Vector2(random.Next(20), Gravity + random.Next(50));
 
                     positionVector = new Vector2(xCoord, yCoord + HalfTileHeight); // Bottom edge...
                     break;
 
                 case Direction.Right:
-                    leftVelocity = new Vector2((float)(-30 - random.Next(50)), (float)random.Next(20));
-                    downVelocity = new Vector2((float)random.Next(50), Gravity + (float)random.Next(50));
+                    leftVelocity = new Vector2(-30 - random.Next(50), random.Next(20));
+                    downVelocity = new Vector2(random.Next(50), Gravity + random.Next(50));
                     break;
                 default:
                     leftVelocity = Vector2.Zero;
@@ -988,9 +988,9 @@ namespace PebbleDash2
 
             // Find floor...
             int scanDown = y + 5;
-            if (scanDown >= (int)info.numTilesY)
+            if (scanDown >= info.numTilesY)
             {
-                scanDown = (int)info.numTilesY - 1;
+                scanDown = info.numTilesY - 1;
             }
 
             int i;
@@ -1088,8 +1088,7 @@ namespace PebbleDash2
                         if (newBoulder == pushedBoulder.boulder)
                         {
                             // Test if we've pushed long enough(tm) to move this boulder
-                            TimeSpan totalTime = gameTime.TotalGameTime;
-                            if (totalTime.TotalMilliseconds > pushedBoulder.pushTime)
+                            if (gameTime.TotalGameTime.TotalMilliseconds > pushedBoulder.pushTime)
                             {
                                 level[newBoulderPos, y] = (byte)TileType.Boulder;
                                 level[x, y] = (byte)TileType.Space;
@@ -1406,11 +1405,11 @@ namespace PebbleDash2
                                 // Deduce the dirt edges...
                                 int dirtTest = DeduceDirtEdges(xCoord, yCoord);
 
-                                spriteBatch.Draw(texTiles, new Vector2((float)tileLUTx[i], (float)tileLUTy[j]),
+                                spriteBatch.Draw(texTiles, new Vector2(tileLUTx[i], tileLUTy[j]),
                                     dirtRectLUT[dirtTest], Color.White);
                                 break;
                             default:
-                                spriteBatch.Draw(texTiles, new Vector2((float)tileLUTx[i], (float)tileLUTy[j]),
+                                spriteBatch.Draw(texTiles, new Vector2(tileLUTx[i], tileLUTy[j]),
                                     srcRectLUT[level[xCoord, yCoord]], Color.White);
                                 break;
                         }
@@ -1444,7 +1443,7 @@ namespace PebbleDash2
                     creatureX += (creature.XOffset - (int)camera.GetXOffset());
                     creatureY += (creature.YOffset - (int)camera.GetYOffset());
 
-                    spriteBatch.Draw(texEnemies[creature.SpriteSheet], new Vector2((float)creatureX, (float)creatureY),
+                    spriteBatch.Draw(texEnemies[creature.SpriteSheet], new Vector2(creatureX, creatureY),
                         enemyRectLUT[(int)creature.Direction, creature.Frame], Color.White);
                 }
             }

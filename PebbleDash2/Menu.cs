@@ -329,9 +329,7 @@ namespace PebbleDash2
 
     private void CheckInput(GameTime gameTime)
     {
-      Microsoft.Xna.Framework.Input.GamePadButtons buttons = Game1.gamePadState.Buttons;
-
-      if (buttons.LeftShoulder == ButtonState.Pressed)
+      if (Game1.gamePadState.Buttons.LeftShoulder == ButtonState.Pressed)
       {
         // Allows one level step every 300 ms while the shoulder is held.
         if (moveTimers.MoveLeft < gameTime.TotalGameTime.TotalMilliseconds)

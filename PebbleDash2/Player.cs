@@ -247,7 +247,7 @@ namespace PebbleDash2
 			else if (CompletedLevel)
 			{
 				/// level done, shrink the player away
-				((GameComponent)level).Game.Components.Add(new ClearedPiece(((GameComponent)level).Game,
+				level.Game.Components.Add(new ClearedPiece(level.Game,
 					camera, texPlayer, X, Y, (byte)TileType.Player, Direction.Up, rectDirections[0, 3]));
 				isAlive = false;
 			}

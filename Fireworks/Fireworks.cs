@@ -210,14 +210,14 @@ namespace Fireworks
             base.Update(gameTime);
         }
 
-        private void bit_set(uint i, uint j, uint k)
+        private void bit_set(uint x, uint y, uint color)
         {
             // This is a row-major index. For example, (10, 2) gives 10 + 2 * 384 = 778. Only the
             // flat index is range-checked, so an x past the row edge lands on the next row.
-            uint l = i + j * m_nAppX;
+            uint index = x + y * m_nAppX;
 
-            if (l < pix0.Length)
-                pix0[l] = k;
+            if (index < pix0.Length)
+                pix0[index] = color;
 
         }
 

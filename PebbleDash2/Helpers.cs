@@ -89,11 +89,11 @@ namespace PebbleDash2
 
 			// Pads are checked in index order, so if several press at once the lowest-numbered
 			// connected pad becomes CurrentPlayer.
-			GamePadState[] g = { GamePad.GetState(PlayerIndex.One), GamePad.GetState(PlayerIndex.Two), GamePad.GetState(PlayerIndex.Three), GamePad.GetState(PlayerIndex.Four) };
+			GamePadState[] pads = { GamePad.GetState(PlayerIndex.One), GamePad.GetState(PlayerIndex.Two), GamePad.GetState(PlayerIndex.Three), GamePad.GetState(PlayerIndex.Four) };
 
 			for (int c = 0; c < 4; c++)
 			{
-				if (g[c].IsConnected && (g[c].Buttons.A == ButtonState.Pressed || g[c].Buttons.Start == ButtonState.Pressed))
+				if (pads[c].IsConnected && (pads[c].Buttons.A == ButtonState.Pressed || pads[c].Buttons.Start == ButtonState.Pressed))
 				{
 					switch (c)
 					{

@@ -373,10 +373,10 @@ namespace PebbleDash2
                         {
                             // The tile byte is carried with the object so boulders stay boulders
                             // and gems stay gems after the move.
-                            byte junk = level[fallingObj.x, fallingObj.y];
+                            byte tile = level[fallingObj.x, fallingObj.y];
                             level[fallingObj.x, fallingObj.y] = 0;
                             fallingObj.y = fallingObj.y + 1;
-                            level[fallingObj.x, fallingObj.y] = junk;
+                            level[fallingObj.x, fallingObj.y] = tile;
                             // The offset starts at a full tile and is eased back to zero by
                             // UpdateOffsets, so the sprite is drawn one tile above its new cell
                             // and slides down.
@@ -401,10 +401,10 @@ namespace PebbleDash2
                             // allowed regardless of row.
                             if (((fallingObj.x) - 1 != player.X) || (fallingObj.y != player.Y) && (fallingObj.y + 1 != player.Y))
                             {
-                                byte junk = level[fallingObj.x, fallingObj.y];
+                                byte tile = level[fallingObj.x, fallingObj.y];
                                 level[fallingObj.x, fallingObj.y] = 0;
                                 fallingObj.x--;
-                                level[fallingObj.x, fallingObj.y] = junk;
+                                level[fallingObj.x, fallingObj.y] = tile;
                                 fallingObj.offsetX = -TileSize;
                                 // A rolled object skips the landing logic for this tick; the
                                 // continue moves on to the next object in the list.
@@ -418,10 +418,10 @@ namespace PebbleDash2
                             // player's always permits the roll.
                             if (((fallingObj.x + 1) != player.X) || (fallingObj.y != player.Y) && (fallingObj.y + 1 != player.Y))
                             {
-                                byte junk = level[fallingObj.x, fallingObj.y];
+                                byte tile = level[fallingObj.x, fallingObj.y];
                                 level[fallingObj.x, fallingObj.y] = 0;
                                 fallingObj.x++;
-                                level[fallingObj.x, fallingObj.y] = junk;
+                                level[fallingObj.x, fallingObj.y] = tile;
                                 fallingObj.offsetX = TileSize;
                                 continue;
                             }
@@ -765,7 +765,7 @@ namespace PebbleDash2
                 // one in thirty chance of a new firework each update
                 if (random.Next(0, 30) == 1)
                 {
-                    SoundManager.instance.PlaySound("Firework");
+                    SoundManager.Get().PlaySound("Firework");
                     fireworks.AddFirework(random.Next(0, 384), random.Next(0, 256));
                 }
             }
@@ -1250,8 +1250,8 @@ namespace PebbleDash2
             // Number of whole ticks owed since the last frame; e.g. 450 ms accumulated at 200 ms
             // per tick gives 2 ticks, and the remainder of 50 ms carries over once the modulo
             // below runs inside the loop.
-            int numCount = (int)(frameCounter / TickRate);
-            for (int i = 0; i < numCount; i++)
+            int ticksDue = (int)(frameCounter / TickRate);
+            for (int i = 0; i < ticksDue; i++)
             {
                 // Falling objects move before the player and enemies within a tick, so a boulder
                 // that drops this tick is already in its new cell when collisions with the player

@@ -133,8 +133,8 @@ namespace PebbleDash2
       // This camera is never added to the components, so it stays at the origin and the particles
       // draw in screen coordinates.
       Camera camera = new Camera(Game);
-      Texture2D particleHue = content.Load<Texture2D>("boulderParticle");
-      Game.Components.Add(particles = new Particles(Game, camera, particleHue, 0.5f, 1.0f));
+      Texture2D particleTexture = content.Load<Texture2D>("boulderParticle");
+      Game.Components.Add(particles = new Particles(Game, camera, particleTexture, 0.5f, 1.0f));
       Game.Components.Add(particleLB = new Particles(Game, camera, texLB, 0.5f, 0.5f));
       Game.Components.Add(particleRB = new Particles(Game, camera, texRB, 0.5f, 0.5f));
       pressAColour = Color.WhiteSmoke;

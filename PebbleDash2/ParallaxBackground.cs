@@ -9,8 +9,8 @@ namespace PebbleDash2
     /// </summary>
     public class ParallaxBackground : DrawableGameComponent
     {
-        private const float DoubleScreenWidth = 640;
-        private const float DoubleScreenHeight = 360;
+        private const float HalfScreenWidth = 640;
+        private const float HalfScreenHeight = 360;
 
         Texture2D texBg;
         SpriteBatch spriteBatch;
@@ -41,8 +41,8 @@ namespace PebbleDash2
 
             // The camera position is wrapped by 640 and scaled to 0..240, so the background moves
             // more slowly than the camera. For example, camera X 320 gives an xpos of 120.
-            int xpos = (int)(camera.GetX() % DoubleScreenWidth / DoubleScreenWidth * 240);
-            int ypos = (int)(camera.GetY() % DoubleScreenHeight / DoubleScreenHeight * 240);
+            int xpos = (int)(camera.GetX() % HalfScreenWidth / HalfScreenWidth * 240);
+            int ypos = (int)(camera.GetY() % HalfScreenHeight / HalfScreenHeight * 240);
 
             // C# % keeps the sign of the left side, so negative camera values need this loop to
             // bring them back into 0..240.

@@ -91,7 +91,7 @@ namespace PebbleDash2
         {
             float elapsedTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             float totalTime = (float)gameTime.TotalGameTime.TotalMilliseconds;
-            int curLetter = 0;
+            int deadLetters = 0;
             for (int index = 0; index != numLetters; index++)
             {
                 letters[index].rotation += letters[index].rotationSpeed * elapsedTime;
@@ -141,14 +141,14 @@ namespace PebbleDash2
                     case State.Dead:
                         // Counts letters already dead; once all are, the component removes and
                         // disposes itself.
-                        curLetter++;
+                        deadLetters++;
                         break;
                 }
 
                 letters[index].effect.World = Matrix.CreateRotationY(letters[index].rotation) *
                                  Matrix.CreateTranslation(letters[index].position);
             }
-            if (curLetter == numLetters)
+            if (deadLetters == numLetters)
             {
                 Game.Components.Remove(this);
                 Dispose();

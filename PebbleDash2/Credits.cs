@@ -67,7 +67,7 @@ namespace PebbleDash2
             // content.
             this.content = new ContentManager(Game.Content.ServiceProvider, Game.Content.RootDirectory);
             spriteBatch = new SpriteBatch(Game.GraphicsDevice);
-            spriteFontTitles = content.Load<SpriteFont>("Score");
+            spriteFontTitles = content.Load<SpriteFont>("score");
             spriteFontCredits = content.Load<SpriteFont>("Navigation");
             fadeEffect = content.Load<Effect>("fade");
 

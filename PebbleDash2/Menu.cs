@@ -124,7 +124,7 @@ namespace PebbleDash2
       
       fadeEffect = content.Load<Effect>("fade");
       menuFont = content.Load<SpriteFont>("MenuFont");
-			levelSelectFont = content.Load<SpriteFont>("Score");
+			levelSelectFont = content.Load<SpriteFont>("score");
 
       logoVelocity = new Vector2(0, 0);
       logoAcceleration = new Vector2(0, 100);

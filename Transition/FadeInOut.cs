@@ -53,7 +53,7 @@ namespace Transition
         {
             spriteBatch = new SpriteBatch(GraphicsDevice);
             content = new ContentManager(Game.Content.ServiceProvider, Game.Content.RootDirectory);
-            overlay = Game.Content.Load<Texture2D>("frameinternal");
+            overlay = Game.Content.Load<Texture2D>("frameInternal");
 
             overlayRect = new Rectangle(0, 0,
                             Game.GraphicsDevice.PresentationParameters.BackBufferWidth,

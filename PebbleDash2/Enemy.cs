@@ -104,11 +104,11 @@ namespace PebbleDash2
             public int heuristicCost;
             public bool isClosed;
 
-            public Location(int xx, int yy, int pparent)
+            public Location(int tileX, int tileY, int parentIndex)
             {
-                x = xx;
-                y = yy;
-                parent = pparent;
+                x = tileX;
+                y = tileY;
+                parent = parentIndex;
             }
         }
         private List<Location> lstNodes;

@@ -86,7 +86,7 @@ namespace PebbleDash2
 		/// </summary>
 		public override void Update(GameTime gameTime)
 		{
-			// Accumulated but not read by the shown code.
+			// Accumulated but read nowhere.
 			lastFrame += gameTime.ElapsedGameTime.TotalMilliseconds;
 
 			List<Explosion> toRemove = null;

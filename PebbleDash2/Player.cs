@@ -225,8 +225,7 @@ namespace PebbleDash2
 					/// set new time
 					nextFrameDue = 100;
 
-					// Set to 5 in UpdateMovement and counted down here; it is not read by the
-					// shown code.
+					// Set to 5 in UpdateMovement and counted down here; nothing else reads it.
 					if (numControllerWaitFrames > 0)
 						numControllerWaitFrames--;
 				}
